@@ -1,0 +1,6 @@
+namespace IxneLio.Core.Modularity;
+
+public interface IIxneLioModule
+{
+    void ConfigureServices(ModuleConfigurationContext context);
+}
