@@ -59,7 +59,7 @@ public sealed class EventBusModule : IIxneLioModule
             // loaded.
             foreach (var type in assembly.GetTypes())
             {
-                if (type is not { IsAbstract: false, IsInterface: false, IsClass: true })
+                if (type is not { IsAbstract: false, IsInterface: false, IsClass: true, ContainsGenericParameters: false })
                 {
                     continue;
                 }

@@ -162,6 +162,9 @@ public sealed class PingPongConsumer : RecordingConsumer<PingEvent>, IConsumer<P
     }
 }
 
+// Open generic, so the scan must skip it; registered, it fails the provider's build.
+public sealed class AnyEventConsumer<T> : RecordingConsumer<T> where T : RecordedEvent;
+
 public sealed class ThrowingConsumer : IConsumer<FailingEvent>
 {
     public Task HandleEventAsync(FailingEvent eventMessage, CancellationToken cancellationToken = default) =>
